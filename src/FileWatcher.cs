@@ -75,6 +75,7 @@ namespace XMLSync {
             if (regKey == null) {
                 Log.LogErrorTopic("RegKey", "Could not find RegistryKey.");
                 Log.LogErrorTopic("Service Stop", "The service will now stop.");
+                notifyIcon.Icon = Properties.Resources.disabled;
                 return false;
             }
             m_szServer = (string)regKey.GetValue(Constants.Server);
