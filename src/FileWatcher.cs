@@ -275,8 +275,11 @@ namespace XMLSync {
             }
         }
         private void OnCreated(object source, FileSystemEventArgs e) {
-            Log.LogTopic("File Watcher", string.Format("New file {0} found.", e.Name));
-            ProcessFileContent(e.FullPath, e.Name);
+            //One file at a time: the logs are opened for each line and can't be shared
+            lock (SyncRoot) {
+                Log.LogTopic("File Watcher", string.Format("New file {0} found.", e.Name));
+                ProcessFileContent(e.FullPath, e.Name);
+            }
         }
     }
 }
