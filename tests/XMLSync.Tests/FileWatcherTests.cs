@@ -63,9 +63,11 @@ namespace XMLSync.Tests {
             return Path.Combine(root, "server", name);
         }
 
-        private static string Drop(string folder, string name) {
-            string path = Path.Combine(folder, name);
-            File.WriteAllText(path, "<sync>" + name + "</sync>");
+        //Writes the file beside the folder and moves it in, so the watcher never meets it half written
+        private string Drop(string folder, string name) {
+            string path = Path.Combine(folder, name), written = Path.Combine(root, name);
+            File.WriteAllText(written, "<sync>" + name + "</sync>");
+            File.Move(written, path);
             return path;
         }
 
