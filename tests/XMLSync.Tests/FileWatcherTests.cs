@@ -27,7 +27,7 @@ namespace XMLSync.Tests {
             }
         }
 
-        private static RegistryKey NewSettings() {
+        internal static RegistryKey NewSettings() {
             Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\XMLSync", false);
             return Registry.LocalMachine.CreateSubKey(@"SOFTWARE\XMLSync");
         }
@@ -96,9 +96,11 @@ namespace XMLSync.Tests {
             }
         }
 
-        private static void AssertConnects() {
+        private static FileWatcher AssertConnects() {
             using (NotifyIcon notifyIcon = new NotifyIcon()) {
-                Assert.True(new FileWatcher(notifyIcon).RunFileWatcher());
+                FileWatcher fileWatcher = new FileWatcher(notifyIcon);
+                Assert.True(fileWatcher.RunFileWatcher());
+                return fileWatcher;
             }
         }
 
@@ -154,6 +156,18 @@ namespace XMLSync.Tests {
             Assert.False(File.Exists(Uploaded("order-tmp.xml")));
             Assert.False(File.Exists(Uploaded("listed.xml")));
             Assert.DoesNotContain(ignored, FilesLog());
+        }
+
+        [Fact]
+        public void AddFolderWatcherUploadsFromExistingFolderOnly() {
+            StartServer();
+            FileWatcher fileWatcher = AssertConnects();
+            Assert.False(fileWatcher.AddFolderWatcher(Path.Combine(root, "missing")));
+            string added = NewFolder("added");
+            Assert.True(fileWatcher.AddFolderWatcher(added));
+            string sent = Drop(added, "added.xml");
+            WaitFor(() => FilesLog().Contains(sent + " | OK"));
+            Assert.True(File.Exists(Uploaded("added.xml")));
         }
 
         [Fact]
