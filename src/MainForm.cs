@@ -14,7 +14,7 @@ namespace XMLSync {
         private void MainForm_Load(object sender, EventArgs e) {
             fileWatcher = new FileWatcher(notifyIcon);
             fileWatcher.RunFileWatcher();
-            //Shown before any activation where the window manager activates no window
+            //Listed now too: without a window manager the window is never activated
             MainForm_Activated(sender, e);
         }
 
