@@ -187,7 +187,7 @@ namespace XMLSync {
 
         private void makeUrl(ref string szServer) {
             if (!string.IsNullOrEmpty(szServer)) {
-                if (!szServer.Contains(":")) {
+                if (!szServer.Split(new[] { "//" }, StringSplitOptions.None).Last().Contains(":")) {
                     szServer = string.Format("{0}:{1}", szServer, Constants.SYNC_PORT);
                 }
 

@@ -120,6 +120,13 @@ namespace XMLSync.Tests {
         }
 
         [Fact]
+        public void RunFileWatcherAddsSyncPortToServerWithScheme() {
+            NewSettings().SetValue(Constants.Server, "http://127.0.0.1");
+            AssertConnectFails();
+            Assert.Contains("server http://127.0.0.1:82.", new Logger(Constants.LogPath, Constants.LogFile).ReadLog());
+        }
+
+        [Fact]
         public void RunFileWatcherFailsOnWrongPasswordOrServerDown() {
             RegistryKey settings = StartServer();
             settings.SetValue(Constants.Password, "wrong");
