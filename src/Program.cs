@@ -15,8 +15,8 @@ namespace XMLSync
         {
             try
             {
-                var ayncProcs = Process.GetProcessesByName(Process.GetCurrentProcess().ProcessName);
-                if (ayncProcs.Length > 1)
+                var processes = Process.GetProcessesByName(Process.GetCurrentProcess().ProcessName);
+                if (processes.Length > 1)
                 {
                     Application.Exit();
                     return;
