@@ -6,8 +6,8 @@ namespace XMLSync
     public abstract class LogBase
     {
         public abstract void Log(string Messsage, string message);
-        public abstract void log(string Message, bool bError);
-        public abstract void log(string Messsage);
+        public abstract void log(string message, bool bError);
+        public abstract void log(string message);
     }
     
     public class Logger : LogBase
@@ -51,7 +51,7 @@ namespace XMLSync
             }
         }
 
-        public override void log(string Messsage)
+        public override void log(string message)
         {
             try
             {
@@ -60,7 +60,7 @@ namespace XMLSync
                 {
                     w.Write("\n");
                     w.Write("{0} - ", String.Format("{0:dd/MM/yyyy HH:mm:ss}", DateTime.Now));
-                    w.Write("{0}", Messsage);
+                    w.Write("{0}", message);
                 }
             }
             catch
@@ -69,7 +69,7 @@ namespace XMLSync
             }
         }
 
-        public override void log(string Messsage, bool bError)
+        public override void log(string message, bool bError)
         {
             try
             {
@@ -77,7 +77,7 @@ namespace XMLSync
                 using (StreamWriter w = File.AppendText(FilePath))
                 {
                     w.Write("{0} | ", String.Format("{0:dd/MM/yyyy HH:mm:ss}", DateTime.Now));
-                    w.Write("{0} | {1}", Messsage, (bError) ? "ERROR" : "OK");
+                    w.Write("{0} | {1}", message, (bError) ? "ERROR" : "OK");
                     w.Write("\n");
                 }
             }
@@ -98,14 +98,14 @@ namespace XMLSync
         }
 
         //crash log 
-        public void crashLog(string Messsage, string message, string source, string stackTrace)
+        public void crashLog(string topic, string message, string source, string stackTrace)
         {
             //Creates if doesn't exists
             using (StreamWriter w = File.AppendText(FilePath))
             {
                 w.Write("\r\n--> ");
                 w.Write("{0} {1}-> ", DateTime.Now.ToShortDateString(), DateTime.Now.ToShortTimeString());
-                w.Write("[{0}]: {1} {2} {3}", Messsage, message, source, stackTrace);
+                w.Write("[{0}]: {1} {2} {3}", topic, message, source, stackTrace);
             }
         }
 
